@@ -1,0 +1,176 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using ObnenexSettingsControlLib;
+
+namespace ZaldeNix
+{
+    /// <summary>
+    /// Logique d'interaction pour ObnenexSettingsVUMeter.xaml
+    /// </summary>
+    [TemplatePart(Name = "PART_NSVumeter", Type = typeof(ProgressBar))]
+    public partial class ObnenexSettingsVUMeter : ObnenexSettingsUserControlBase
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public ObnenexSettingsVUMeter()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Orientation Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty OrientationProperty =
+            DependencyProperty.Register("Orientation",
+            typeof(Orientation),
+            typeof(ObnenexSettingsVUMeter));
+
+        /// <summary>
+        /// Get/Set Orientation
+        /// </summary>
+        public Orientation Orientation
+        {
+            get { return (Orientation)GetValue(OrientationProperty); }
+            set { SetValue(OrientationProperty, value); }
+        }
+
+        
+        public static readonly DependencyProperty ObnenexSettingDeviceProperty =
+            DependencyProperty.Register("ObnenexSettingDevice",
+            typeof(EObnenexSettingDevice),
+            typeof(ObnenexSettingsVUMeter));
+
+
+        private EObnenexSettingDevice _ENSDevice;
+
+
+        public EObnenexSettingDevice NSDevice
+        {
+            get { return (EObnenexSettingDevice)GetValue(ObnenexSettingDeviceProperty); }
+            // The device is also cached in a field so the timer tick can read it without going
+            // through the dependency property.
+            set { SetValue(ObnenexSettingDeviceProperty, value);  _ENSDevice = value; }
+        }
+
+        /// <summary>
+        /// One timer is shared by every meter; each loaded instance adds its own Tick handler, so
+        /// one 50 ms tick refreshes all meters.
+        /// </summary>
+        private static System.Windows.Threading.DispatcherTimer vumeterTimer = new System.Windows.Threading.DispatcherTimer();
+        private static int instanceCounter = 0;
+
+        private double SettingsMinimum;
+        private double SettingsMaximum;
+        private double SettingsDefault;
+
+        /// <summary>
+        /// Overwritten by every tick with the latest energy reading.
+        /// </summary>
+        private double SettingsValue = 3.0;
+
+        public void UpdateVumeter(object sender, EventArgs e)
+        {
+            // Reads the energy for this control's device through the shared control object and
+            // shows it directly, so the bar range must match the setting traits set in Loaded.
+            float value = 0.0f;
+
+            ObnenexSettingsControlLib.INSControl nSCtrl = (ObnenexSettingsControlLib.INSControl) ObnenexSettingsControl.s_ObnenexSettings;
+            nSCtrl.GetVUMeterEnergy(this.NSetting, _ENSDevice, out value);
+            
+            SettingsValue = (double) value;
+            PART_NSVumeter.Value = (double)value;
+            
+        }
+
+        private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Make the UI Value range regarding the setting traits
+            float defaultFloat, min, max;
+            this.NSSetting.GetFloatTraits(out defaultFloat, out min, out max);
+            this.SettingsDefault = defaultFloat;
+            this.SettingsMinimum = min;
+            this.SettingsMaximum = max;
+
+            PART_NSVumeter.Minimum = (double)min;
+            PART_NSVumeter.Maximum = (double)max;
+
+            PART_NSVumeter.Orientation = this.Orientation;
+
+            // The interval is set on every load; since the timer is shared, each load resets it to
+            // 50 ms for all instances.
+            vumeterTimer.Interval = new TimeSpan(0,0, 0, 0, 50);
+
+            // The counter tracks loaded meters: the first load starts the timer and switches the
+            // driver's meter status on, and the last unload stops the timer and switches it off.
+            lock (vumeterTimer)
+            {
+                vumeterTimer.Tick += new EventHandler(UpdateVumeter);
+
+                if (instanceCounter == 0)
+                {
+                    vumeterTimer.Start();
+
+                    ObnenexSettingsControlLib.INSStore store;
+                    ObnenexSettingsControlLib.INSSetting vumetStatus;
+
+                    ((ObnenexSettingsControlLib.INSControl)ObnenexSettingsControl.s_ObnenexSettings).OpenStore(out store);
+                    store.OpenSetting(EObnenexSetting.NS_Vumeter_Status, out vumetStatus);
+
+                    vumetStatus.SetBoolSetting(true);
+                }
+
+                instanceCounter++;
+            }
+        }
+
+        private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            lock (vumeterTimer)
+            {
+                vumeterTimer.Tick -= new EventHandler(UpdateVumeter);
+                instanceCounter--;
+
+                if (instanceCounter == 0)
+                {
+                    vumeterTimer.Stop();
+
+                    ObnenexSettingsControlLib.INSStore store;
+                    ObnenexSettingsControlLib.INSSetting vumetStatus;
+
+                    ((ObnenexSettingsControlLib.INSControl)ObnenexSettingsControl.s_ObnenexSettings).OpenStore(out store);
+                    store.OpenSetting(EObnenexSetting.NS_Vumeter_Status, out vumetStatus);
+
+                    vumetStatus.SetBoolSetting(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Switches the meter status off whatever the instance count is, so the driver stops
+        /// metering even if Unloaded never runs.
+        /// </summary>
+        protected override void Shutdown()
+        {
+            ObnenexSettingsControlLib.INSStore store;
+            ((ObnenexSettingsControlLib.INSControl)ObnenexSettingsControl.s_ObnenexSettings).OpenStore(out store);
+            ObnenexSettingsControlLib.INSSetting vumetStatus;
+
+            store.OpenSetting(EObnenexSetting.NS_Vumeter_Status, out vumetStatus);
+
+            vumetStatus.SetBoolSetting(false);
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            ProgressBar progbar = GetTemplateChild("PART_NSVumeter") as ProgressBar;
+            if (progbar != null)
+            {
+                this.PART_NSVumeter = progbar;
+            }
+        }
+    }
+}
