@@ -1,4 +1,5 @@
 using NahimicSettingsControlLib;
+using NahimicSettingsIPCLib;
 
 namespace ZaldeNix
 {

@@ -2,7 +2,8 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
+using NahimicSettingsIPCLib;
 
 namespace ZaldeNix
 {
@@ -120,7 +121,7 @@ namespace ZaldeNix
         /// Notification callback from Obnenex Settings
         /// </summary>
         /// <param name="eSetting"></param>
-        public override void Notify(EObnenexSetting eSetting)
+        public override void Notify(ENahimicSetting eSetting)
         {
             if (!IsSettingValid)
             {

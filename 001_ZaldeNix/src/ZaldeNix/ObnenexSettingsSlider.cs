@@ -1,7 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
+using NahimicSettingsIPCLib;
 
 namespace ZaldeNix
 {
@@ -223,7 +224,7 @@ namespace ZaldeNix
         /// NSetting notification callback
         /// </summary>
         /// <param name="eSetting"></param>
-        public override void Notify(EObnenexSetting eSetting)
+        public override void Notify(ENahimicSetting eSetting)
         {
             if (!IsSettingValid)
             {

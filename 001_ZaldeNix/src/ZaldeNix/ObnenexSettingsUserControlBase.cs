@@ -1,4 +1,5 @@
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
+using NahimicSettingsIPCLib;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -9,14 +10,14 @@ using System.Windows.Threading;
 
 namespace ZaldeNix
 {
-    public class ObnenexSettingsUserControlBase : UserControl, IObnenexSettingsObserver
+    public class ObnenexSettingsUserControlBase : UserControl, INahimicSettingsObserver
     {
         public static readonly DependencyProperty NSettingProperty =
             DependencyProperty.Register(
                 "NSetting", 
-                typeof(EObnenexSetting),
+                typeof(ENahimicSetting),
                 typeof(ObnenexSettingsUserControlBase),
-                new PropertyMetadata(EObnenexSetting.unknownSetting, new PropertyChangedCallback(OnNSettingChanged),  new CoerceValueCallback(CoerceSetting)));
+                new PropertyMetadata(ENahimicSetting.unknownSetting, new PropertyChangedCallback(OnNSettingChanged),  new CoerceValueCallback(CoerceSetting)));
 
         public static readonly DependencyProperty NSettingListProperty =
             DependencyProperty.Register(
@@ -43,7 +44,7 @@ namespace ZaldeNix
         
         // NSettingList
         private bool _subscribeToNSettingDone;
-        private List<EObnenexSetting> _ENSettingList = null;
+        private List<ENahimicSetting> _ENSettingList = null;
         private List<INSSetting> _NSettingList = null;
         private INSStore _NSGlobalStore;
         private INSApplication _NSApplication = null;
@@ -73,7 +74,7 @@ namespace ZaldeNix
             var currentSetting = EObnenexSettingSource.undefined;
             foreach (var obnenexSettingEntry in settingList)
             {
-                ObnenexSettingsControl.s_ObnenexSettings.GetSettingSource(obnenexSettingEntry.NSetting, out currentSetting);
+                NahimicSettingsControl.s_NahimicSettings.GetSettingSource(obnenexSettingEntry.NSetting, out currentSetting);
                 // The second operand is only undefined for the first entry, so this comparison
                 // starts with the second entry.
                 if ( currentSetting != noneSetting && noneSetting != EObnenexSettingSource.undefined )
@@ -95,7 +96,7 @@ namespace ZaldeNix
 
             if ( control.NSettingList != null )
             {
-                return EObnenexSetting.unknownSetting; 
+                return ENahimicSetting.unknownSetting; 
             }
             else
             {
@@ -109,7 +110,7 @@ namespace ZaldeNix
 
             // A single setting takes priority over a list. An empty collection is treated the same
             // as no list, so UpdateInternalSettings never indexes an empty list.
-            if ( control.NSetting != EObnenexSetting.unknownSetting )
+            if ( control.NSetting != ENahimicSetting.unknownSetting )
             {
                 return null;
             }
@@ -207,9 +208,9 @@ namespace ZaldeNix
             _loaded = true;
         }
 
-        public EObnenexSetting NSetting
+        public ENahimicSetting NSetting
         {
-            get { return (EObnenexSetting)GetValue(NSettingProperty); }
+            get { return (ENahimicSetting)GetValue(NSettingProperty); }
             set { SetValue(NSettingProperty, value); }
         }
 
@@ -293,7 +294,7 @@ namespace ZaldeNix
             get
             {
                 INSProfile profile = null;
-                ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(NSProfileId, out profile); 
+                NahimicSettingsControl.s_NahimicSettings.OpenProfile(NSProfileId, out profile); 
                 return profile;
             }
             
@@ -305,7 +306,7 @@ namespace ZaldeNix
             _NSProfile = null;
             // If the profile cannot be opened, the id and store are cleared. GetStore then falls
             // back to the default profile.
-            ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(profileId, out _NSProfile);
+            NahimicSettingsControl.s_NahimicSettings.OpenProfile(profileId, out _NSProfile);
             if (_NSProfile == null)
             {
                 _NSProfileGUID = Guid.Empty;
@@ -333,15 +334,15 @@ namespace ZaldeNix
             _ENSettingList = null;
             _NSettingList = null;
 
-            if (NSetting != EObnenexSetting.unknownSetting)
+            if (NSetting != ENahimicSetting.unknownSetting)
             {
-                _ENSettingList = new List<EObnenexSetting> { NSetting };
+                _ENSettingList = new List<ENahimicSetting> { NSetting };
             }
             else
             {
                 if (NSettingList != null)
                 {
-                    _ENSettingList = new List<EObnenexSetting>();
+                    _ENSettingList = new List<ENahimicSetting>();
                     foreach (var obnenexSettingEntry in NSettingList)
                     {
                         _ENSettingList.Add(obnenexSettingEntry.NSetting);
@@ -355,7 +356,7 @@ namespace ZaldeNix
 
             // The source of the first entry stands for the whole list; IsValidSettingList keeps
             // all entries on the same source.
-            ObnenexSettingsControl.s_ObnenexSettings.GetSettingSource(_ENSettingList[0], out _ENSettingSource);
+            NahimicSettingsControl.s_NahimicSettings.GetSettingSource(_ENSettingList[0], out _ENSettingSource);
 
             INSSetting nsSetting;
             var store = GetStore();
@@ -383,7 +384,7 @@ namespace ZaldeNix
             switch (_ENSettingSource)
             {
                 case EObnenexSettingSource.internalSetting:
-                    ObnenexSettingsControl.s_ObnenexSettings.OpenStore(out _NSGlobalStore);
+                    NahimicSettingsControl.s_NahimicSettings.OpenStore(out _NSGlobalStore);
                     store = _NSGlobalStore;
                     break;
                 case EObnenexSettingSource.isForCurrentApplicationOnly:
@@ -394,7 +395,7 @@ namespace ZaldeNix
                     else
                     {
                         INSApplication defaultApp; 
-                        ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultApplication(out defaultApp);
+                        NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out defaultApp);
                         defaultApp.OpenStore(out _NSApplicationStore);
                     }
                     store = _NSApplicationStore;
@@ -407,7 +408,7 @@ namespace ZaldeNix
                     else
                     {
                         INSProfile defaultProfile;
-                        ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultProfile(out defaultProfile);
+                        NahimicSettingsControl.s_NahimicSettings.OpenDefaultProfile(out defaultProfile);
                         defaultProfile.OpenStore(out _NSProfileStore);
                     }
                     store = _NSProfileStore;
@@ -434,12 +435,12 @@ namespace ZaldeNix
             }
         }
 
-        public virtual void Notify(EObnenexSetting eSetting)
+        public virtual void Notify(ENahimicSetting eSetting)
         {  }
 
         void SubscribeToNotification()
         {
-            ObnenexSettingsControl.s_ObnenexSettingsObserverHandler.Subscribe(this);
+            NahimicSettingsControl.s_NahimicSettingsObserverHandler.Subscribe(this);
             this.Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
             _subscribeToNSettingDone = true;
         }
@@ -448,7 +449,7 @@ namespace ZaldeNix
         {
             if (_subscribeToNSettingDone)
             {
-                ObnenexSettingsControl.s_ObnenexSettingsObserverHandler.Unsubscribe(this);
+                NahimicSettingsControl.s_NahimicSettingsObserverHandler.Unsubscribe(this);
                 this.Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
                 _subscribeToNSettingDone = false;
             }
@@ -469,7 +470,7 @@ namespace ZaldeNix
 
 
         // PART_CONTROL
-        public void SettingChanged(EObnenexSetting value, INSApplication nsApplication, INSProfile nsProfile)
+        public void SettingChanged(ENahimicSetting value, INSApplication nsApplication, INSProfile nsProfile)
         {
             // Change reports may arrive on another thread, so they are marshalled onto this
             // control's dispatcher at DataBind priority.
@@ -499,7 +500,7 @@ namespace ZaldeNix
         /// profile, pass. For those sources, nsApplication or nsProfile must be non-null, because
         /// GetId is called on it.
         /// </summary>
-        public virtual bool IsObserving(EObnenexSetting eSetting, INSApplication nsApplication, INSProfile nsProfile)
+        public virtual bool IsObserving(ENahimicSetting eSetting, INSApplication nsApplication, INSProfile nsProfile)
         {
             if (_NSettingList == null || _ENSettingList == null)
             {

@@ -1,7 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
+using NahimicSettingsIPCLib;
 
 namespace ZaldeNix
 {
@@ -76,7 +77,7 @@ namespace ZaldeNix
             // shows it directly, so the bar range must match the setting traits set in Loaded.
             float value = 0.0f;
 
-            ObnenexSettingsControlLib.INSControl nSCtrl = (ObnenexSettingsControlLib.INSControl) ObnenexSettingsControl.s_ObnenexSettings;
+            NahimicSettingsControlLib.INSControl nSCtrl = (NahimicSettingsControlLib.INSControl) NahimicSettingsControl.s_NahimicSettings;
             nSCtrl.GetVUMeterEnergy(this.NSetting, _ENSDevice, out value);
             
             SettingsValue = (double) value;
@@ -112,11 +113,11 @@ namespace ZaldeNix
                 {
                     vumeterTimer.Start();
 
-                    ObnenexSettingsControlLib.INSStore store;
-                    ObnenexSettingsControlLib.INSSetting vumetStatus;
+                    NahimicSettingsControlLib.INSStore store;
+                    NahimicSettingsControlLib.INSSetting vumetStatus;
 
-                    ((ObnenexSettingsControlLib.INSControl)ObnenexSettingsControl.s_ObnenexSettings).OpenStore(out store);
-                    store.OpenSetting(EObnenexSetting.NS_Vumeter_Status, out vumetStatus);
+                    ((NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+                    store.OpenSetting(ENahimicSetting.NS_Vumeter_Status, out vumetStatus);
 
                     vumetStatus.SetBoolSetting(true);
                 }
@@ -136,11 +137,11 @@ namespace ZaldeNix
                 {
                     vumeterTimer.Stop();
 
-                    ObnenexSettingsControlLib.INSStore store;
-                    ObnenexSettingsControlLib.INSSetting vumetStatus;
+                    NahimicSettingsControlLib.INSStore store;
+                    NahimicSettingsControlLib.INSSetting vumetStatus;
 
-                    ((ObnenexSettingsControlLib.INSControl)ObnenexSettingsControl.s_ObnenexSettings).OpenStore(out store);
-                    store.OpenSetting(EObnenexSetting.NS_Vumeter_Status, out vumetStatus);
+                    ((NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+                    store.OpenSetting(ENahimicSetting.NS_Vumeter_Status, out vumetStatus);
 
                     vumetStatus.SetBoolSetting(false);
                 }
@@ -153,11 +154,11 @@ namespace ZaldeNix
         /// </summary>
         protected override void Shutdown()
         {
-            ObnenexSettingsControlLib.INSStore store;
-            ((ObnenexSettingsControlLib.INSControl)ObnenexSettingsControl.s_ObnenexSettings).OpenStore(out store);
-            ObnenexSettingsControlLib.INSSetting vumetStatus;
+            NahimicSettingsControlLib.INSStore store;
+            ((NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+            NahimicSettingsControlLib.INSSetting vumetStatus;
 
-            store.OpenSetting(EObnenexSetting.NS_Vumeter_Status, out vumetStatus);
+            store.OpenSetting(ENahimicSetting.NS_Vumeter_Status, out vumetStatus);
 
             vumetStatus.SetBoolSetting(false);
         }

@@ -1,4 +1,5 @@
 using NahimicSettingsControlLib;
+using NahimicSettingsIPCLib;
 using System;
 using System.Collections.Generic;
 using System.Windows;

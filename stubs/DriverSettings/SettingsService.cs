@@ -1,0 +1,254 @@
+// Stand-in for the audio driver's settings service: one in-memory state per process, shared by the
+// two COM libraries that it stands in for (NahimicSettingsIPCLib and NahimicSettingsControlLib).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using NahimicSettingsControlLib;
+
+namespace NahimicSettingsIPCLib
+{
+    /// <summary>
+    /// Type, default and float range of one setting.
+    /// </summary>
+    internal class SettingTraits
+    {
+        public EObnenexSettingType Type;
+        public object Default;
+        public float Minimum;
+        public float Maximum;
+
+        public SettingTraits(EObnenexSettingType type, object defaultValue, float minimum = 0.0f, float maximum = 0.0f)
+        {
+            Type = type;
+            Default = defaultValue;
+            Minimum = minimum;
+            Maximum = maximum;
+        }
+    }
+
+    internal static class SettingsService
+    {
+        public static readonly string[] s_ProfileNames = { "Communication", "Flat", "Gaming", "Movies", "Music" };
+        public static readonly string[] s_DeviceCodeNames = { "Speakers", "Headphones" };
+
+        private static SettingTraits Bool(bool defaultValue)
+        {
+            return new SettingTraits(EObnenexSettingType.NSST_Bool, defaultValue);
+        }
+
+        private static SettingTraits Float(float defaultValue, float minimum, float maximum)
+        {
+            return new SettingTraits(EObnenexSettingType.NSST_Float, defaultValue, minimum, maximum);
+        }
+
+        private static SettingTraits Text()
+        {
+            return new SettingTraits(EObnenexSettingType.NSST_String, "");
+        }
+
+        /// <summary>
+        /// Every setting that the service knows; each one's source is internalSetting.
+        /// </summary>
+        public static readonly Dictionary<ENahimicSetting, SettingTraits> s_Table = new Dictionary<ENahimicSetting, SettingTraits>
+        {
+            { ENahimicSetting.NS_Vumeter_Status, Bool(false) },
+            { ENahimicSetting.ENSSettingIsCurrentDev, Bool(false) },
+            { ENahimicSetting.ENSSettingCurrPreset, Text() },
+            { ENahimicSetting.eUsedProfile, Text() }
+        };
+
+        public static readonly List<INSNotificationClient> s_Clients = new List<INSNotificationClient>();
+
+        /// <summary>
+        /// Raised for each setting whose value changed.
+        /// </summary>
+        public static event Action<ENahimicSetting> Changed;
+
+        public static int s_DeviceId;
+
+        private static readonly object s_Lock = new object();
+        private static readonly Dictionary<ENahimicSetting, object> s_Values = new Dictionary<ENahimicSetting, object>();
+        private static readonly Dictionary<ENahimicSetting, object>[] s_Profiles = s_ProfileNames.Select(name => new Dictionary<ENahimicSetting, object>()).ToArray();
+        // Written settings not yet announced, each with whether its value changed.
+        private static readonly Dictionary<ENahimicSetting, bool> s_Pending = new Dictionary<ENahimicSetting, bool>();
+        private static int s_BatchDepth;
+
+        public static object Read(ENahimicSetting eSetting)
+        {
+            lock (s_Lock)
+            {
+                object value;
+                return s_Values.TryGetValue(eSetting, out value) ? value : s_Table[eSetting].Default;
+            }
+        }
+
+        /// <summary>
+        /// Every write reaches the notification clients and, when the value changed, the Changed
+        /// listeners; inside a batch both wait for its end. Any write but the preset bookkeeping
+        /// ones means that the values no longer match the loaded preset.
+        /// </summary>
+        public static void Write(ENahimicSetting eSetting, object value)
+        {
+            lock (s_Lock)
+            {
+                Store(eSetting, value);
+                if (eSetting != ENahimicSetting.ENSSettingIsCurrentDev && eSetting != ENahimicSetting.ENSSettingCurrPreset
+                    && Equals(Read(ENahimicSetting.ENSSettingIsCurrentDev), true))
+                {
+                    Store(ENahimicSetting.ENSSettingIsCurrentDev, false);
+                }
+            }
+            if (s_BatchDepth == 0)
+            {
+                Announce();
+            }
+        }
+
+        private static void Store(ENahimicSetting eSetting, object value)
+        {
+            bool changed;
+            s_Pending.TryGetValue(eSetting, out changed);
+            s_Pending[eSetting] = changed || !Equals(Read(eSetting), value);
+            s_Values[eSetting] = value;
+        }
+
+        private static void Announce()
+        {
+            KeyValuePair<ENahimicSetting, bool>[] pending;
+            INSNotificationClient[] clients;
+            lock (s_Lock)
+            {
+                pending = s_Pending.ToArray();
+                s_Pending.Clear();
+            }
+            lock (s_Clients)
+            {
+                clients = s_Clients.ToArray();
+            }
+            foreach (var written in pending)
+            {
+                if (written.Value && Changed != null)
+                {
+                    Changed(written.Key);
+                }
+                foreach (var client in clients)
+                {
+                    client.GlobalSettingChanged(written.Key);
+                }
+            }
+        }
+
+        public static void BeginBatch()
+        {
+            lock (s_Lock)
+            {
+                s_BatchDepth++;
+            }
+        }
+
+        public static void EndBatch()
+        {
+            lock (s_Lock)
+            {
+                s_BatchDepth--;
+            }
+            if (s_BatchDepth == 0)
+            {
+                Announce();
+            }
+        }
+
+        /// <summary>
+        /// Puts the profile's saved values over the current ones and makes it the used profile.
+        /// </summary>
+        public static void LoadProfile(int profileId)
+        {
+            KeyValuePair<ENahimicSetting, object>[] saved;
+            lock (s_Lock)
+            {
+                saved = s_Profiles[profileId].ToArray();
+            }
+            foreach (var entry in saved)
+            {
+                Write(entry.Key, entry.Value);
+            }
+            Write(ENahimicSetting.eUsedProfile, s_ProfileNames[profileId] + ".nsx");
+        }
+
+        public static void SaveProfile(int profileId)
+        {
+            lock (s_Lock)
+            {
+                s_Profiles[profileId] = new Dictionary<ENahimicSetting, object>(s_Values);
+            }
+        }
+
+        /// <summary>
+        /// The profile's saved settings go back to their defaults; the used profile is loaded again.
+        /// </summary>
+        public static void ResetProfile(int profileId)
+        {
+            lock (s_Lock)
+            {
+                var saved = s_Profiles[profileId];
+                foreach (var eSetting in saved.Keys.ToList())
+                {
+                    saved[eSetting] = s_Table[eSetting].Default;
+                }
+            }
+            if (Equals(Read(ENahimicSetting.eUsedProfile), s_ProfileNames[profileId] + ".nsx"))
+            {
+                LoadProfile(profileId);
+            }
+        }
+
+        /// <summary>
+        /// Writes the listed settings (null: every setting that has a value) to an XML file of
+        /// name and value.
+        /// </summary>
+        public static void SaveParameters(string path, ENahimicSetting[] settings)
+        {
+            if (settings == null)
+            {
+                lock (s_Lock)
+                {
+                    settings = s_Values.Keys.ToArray();
+                }
+            }
+            new XElement("Parameters", settings.Select(eSetting => new XElement("Setting",
+                new XAttribute("Name", eSetting),
+                new XAttribute("Value", Convert.ToString(Read(eSetting), CultureInfo.InvariantCulture))))).Save(path);
+            Write(ENahimicSetting.ENSSettingIsCurrentDev, true);
+        }
+
+        /// <summary>
+        /// Applies the listed settings (null: all) that such a file holds.
+        /// </summary>
+        public static void LoadParameters(string path, ENahimicSetting[] settings)
+        {
+            foreach (var element in XElement.Load(path).Elements("Setting"))
+            {
+                var eSetting = Enum.Parse<ENahimicSetting>(element.Attribute("Name").Value);
+                if (settings == null || settings.Contains(eSetting))
+                {
+                    string text = element.Attribute("Value").Value;
+                    switch (s_Table[eSetting].Type)
+                    {
+                        case EObnenexSettingType.NSST_Bool:
+                            Write(eSetting, bool.Parse(text));
+                            break;
+                        case EObnenexSettingType.NSST_Float:
+                            Write(eSetting, float.Parse(text, CultureInfo.InvariantCulture));
+                            break;
+                        default:
+                            Write(eSetting, text);
+                            break;
+                    }
+                }
+            }
+            Write(ENahimicSetting.ENSSettingIsCurrentDev, true);
+        }
+    }
+}
