@@ -18,6 +18,7 @@ using SolroRix;
 [assembly: AssemblyTrademark(SR2AssemblyInfos.g_sAssemblyTrademark)]
 [assembly: AssemblyCulture("")]
 [assembly: NeutralResourcesLanguage("en")]
+[assembly: InternalsVisibleTo("Tests")]
 
 // Setting ComVisible to false makes the types in this assembly not visible 
 // to COM components.  If you need to access a type in this assembly from 

@@ -73,6 +73,15 @@ namespace TelneBex
                 Logger.Log(e.Message);
             }
 
+            // Preset folders: the shipped presets beside the demo sound, the user's in the logs
+            // directory.
+            string presetDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            presetDirectory += "\\" + "BRIVERIATeKcomputer.Inc";
+            presetDirectory += "\\" + "SR2";
+            presetDirectory += "\\" + "UserInterface" + "\\" + "Resources" + "\\" + "Presets";
+            NahimicSettingsUserPresetManager.Instance.NSDefaultPresetDirectory = presetDirectory;
+            NahimicSettingsUserPresetManager.Instance.NSPresetDirectory = Common.tempFolderPath;
+
             VersionTextBlock.Text = "V2.1.6";
         }
 
