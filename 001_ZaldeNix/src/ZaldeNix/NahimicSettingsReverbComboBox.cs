@@ -80,16 +80,5 @@ namespace ZaldeNix
             this.NSSetting.GetFloatSetting(out value);
             PART_ComboBox.SelectedItem = (int)Math.Round(value);
         }
-
-        public override void OnApplyTemplate()
-        {
-            base.OnApplyTemplate();
-
-            ComboBox comboBox = GetTemplateChild("PART_ComboBox") as ComboBox;
-            if (comboBox != null)
-            {
-                this.PART_ComboBox = comboBox;
-            }
-        }
     }
 }
