@@ -43,9 +43,9 @@ namespace NahimicSettingsIPCLib
             return new SettingTraits(EObnenexSettingType.NSST_Float, defaultValue, minimum, maximum);
         }
 
-        private static SettingTraits Text()
+        private static SettingTraits Text(string defaultValue = "")
         {
-            return new SettingTraits(EObnenexSettingType.NSST_String, "");
+            return new SettingTraits(EObnenexSettingType.NSST_String, defaultValue);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace NahimicSettingsIPCLib
             { ENahimicSetting.NS_Vumeter_Status, Bool(false) },
             { ENahimicSetting.ENSSettingIsCurrentDev, Bool(false) },
             { ENahimicSetting.ENSSettingCurrPreset, Text() },
-            { ENahimicSetting.eUsedProfile, Text() },
+            { ENahimicSetting.eUsedProfile, Text("Flat.nsx") },
             { ENahimicSetting.eStudioID, Float(0.0f, 0.0f, 10.0f) },
             { ENahimicSetting.eEQPremixGain, Float(0.0f, -12.0f, 12.0f) },
             { ENahimicSetting.eApplyDolbyProcessing, Bool(false) },
@@ -97,6 +97,25 @@ namespace NahimicSettingsIPCLib
             { ENahimicSetting.NAHIMIC_PRESET_VOIP_ENABLE_COMPRESSOR, Bool(false) }
         };
 
+        /// <summary>
+        /// The service's bookkeeping and the capture effects: neither a profile nor a parameter file
+        /// saved with a null list holds them, and writing them keeps the values matching the loaded preset.
+        /// </summary>
+        public static readonly HashSet<ENahimicSetting> s_NotSaved = new HashSet<ENahimicSetting>
+        {
+            ENahimicSetting.NS_Vumeter_Status,
+            ENahimicSetting.ENSSettingIsCurrentDev,
+            ENahimicSetting.ENSSettingCurrPreset,
+            ENahimicSetting.eUsedProfile,
+            ENahimicSetting.NAHIMIC_PRESET_ENABLE_VOIP,
+            ENahimicSetting.NAHIMIC_PRESET_VOIP_ENABLE_COMPRESSOR,
+            ENahimicSetting.NAHIMIC_PRESET_VOIP_COMPRESSOR_LEVEL,
+            ENahimicSetting.NAHIMIC_VOIP_InputNoiseGateOnOff,
+            ENahimicSetting.NAHIMIC_VOIP_InputNoiseGateThreshold,
+            ENahimicSetting.NAHIMIC_VOIP_ENABLE_ANR,
+            ENahimicSetting.NAHIMIC_VOIP_ANR_STRENGTH
+        };
+
         public static readonly List<INSNotificationClient> s_Clients = new List<INSNotificationClient>();
 
         /// <summary>
@@ -124,16 +143,16 @@ namespace NahimicSettingsIPCLib
 
         /// <summary>
         /// Every write reaches the notification clients and, when the value changed, the Changed
-        /// listeners; inside a batch both wait for its end. Any write but the preset bookkeeping
-        /// ones means that the values no longer match the loaded preset.
+        /// listeners; inside a batch both wait for its end. A write that changes the value of a setting
+        /// outside s_NotSaved means that the values no longer match the loaded preset.
         /// </summary>
         public static void Write(ENahimicSetting eSetting, object value)
         {
             lock (s_Lock)
             {
+                bool changed = !Equals(Read(eSetting), value);
                 Store(eSetting, value);
-                if (eSetting != ENahimicSetting.ENSSettingIsCurrentDev && eSetting != ENahimicSetting.ENSSettingCurrPreset
-                    && Equals(Read(ENahimicSetting.ENSSettingIsCurrentDev), true))
+                if (changed && !s_NotSaved.Contains(eSetting) && Equals(Read(ENahimicSetting.ENSSettingIsCurrentDev), true))
                 {
                     Store(ENahimicSetting.ENSSettingIsCurrentDev, false);
                 }
@@ -215,11 +234,14 @@ namespace NahimicSettingsIPCLib
             Write(ENahimicSetting.eUsedProfile, s_ProfileNames[profileId] + ".nsx");
         }
 
+        /// <summary>
+        /// Saves the current values, but those of s_NotSaved, into the profile.
+        /// </summary>
         public static void SaveProfile(int profileId)
         {
             lock (s_Lock)
             {
-                s_Profiles[profileId] = new Dictionary<ENahimicSetting, object>(s_Values);
+                s_Profiles[profileId] = s_Values.Where(entry => !s_NotSaved.Contains(entry.Key)).ToDictionary(entry => entry.Key, entry => entry.Value);
             }
         }
 
@@ -243,8 +265,8 @@ namespace NahimicSettingsIPCLib
         }
 
         /// <summary>
-        /// Writes the listed settings (null: every setting that has a value) to an XML file of
-        /// name and value.
+        /// Writes the listed settings (null: every setting that has a value, but those of s_NotSaved)
+        /// to an XML file of name and value.
         /// </summary>
         public static void SaveParameters(string path, ENahimicSetting[] settings)
         {
@@ -252,7 +274,7 @@ namespace NahimicSettingsIPCLib
             {
                 lock (s_Lock)
                 {
-                    settings = s_Values.Keys.ToArray();
+                    settings = s_Values.Keys.Where(eSetting => !s_NotSaved.Contains(eSetting)).ToArray();
                 }
             }
             new XElement("Parameters", settings.Select(eSetting => new XElement("Setting",
