@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DeleteRemovesAUserPresetAndSelectsTheDefaultButKeepsADefault()
+        public void DeleteRemovesAUserPresetAndSelectsTheDefaultOrNoneButKeepsADefault()
         {
             _manager.SelectPreset(_rock, false);
             _manager.DeleteCurrentPreset();
@@ -121,6 +121,14 @@ namespace Tests
             _manager.DeleteCurrentPreset();
             Assert.True(File.Exists(_flat.FilePath));
             Assert.Contains(_flat, _manager.Presets);
+
+            WritePreset("User/Rock.nsx", true);
+            _manager.NSDefaultPresetDirectory = Path.Combine(_root, "Absent");
+            _manager.SelectPreset(_manager.GetPreset("Rock"), false);
+            _manager.DeleteCurrentPreset();
+            string current;
+            _settings.GetStringSetting(ENahimicSetting.ENSSettingCurrPreset, out current);
+            Assert.Equal("", current);
         }
 
         [Fact]

@@ -26,9 +26,13 @@ namespace ZaldeNix
 
         private void NSListBox_SelectionChanged(Object sender, SelectionChangedEventArgs e)
         {
-            // Also fires when the selection clears, for example when ItemsSource changes; device
-            // is then null and reading m_iId throws.
+            // Also fires when the selection clears, for example when ItemsSource changes; there is
+            // then no device to select.
             NahimicSettingsDevice device = (NahimicSettingsDevice)PART_NSListBox.SelectedItem;
+            if (device == null)
+            {
+                return;
+            }
             s_NahimicSettingsDevices.SelectnahimicSettingsDevice(device.m_iId);
         }
 

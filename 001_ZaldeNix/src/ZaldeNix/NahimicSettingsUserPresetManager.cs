@@ -144,6 +144,10 @@ namespace ZaldeNix
             {
                 SelectPreset(DefaultPreset, false);
             }
+            else
+            {
+                _nahimicSettings.SetStringSetting(ENahimicSetting.ENSSettingCurrPreset, "");
+            }
         }
 
         /// <summary>

@@ -103,9 +103,10 @@ namespace ZaldeNix
             // Subscribing first lets Notify refresh the buttons for setting changes that arrive
             // while the grid is being configured below.
             this.SubscribeToNSetting();
-            // Columns are built by hand, so the grid shows only the preset name; the column is
-            // added on every Loaded, so a control loaded twice shows the name twice.
+            // Columns are built by hand, so the grid shows only the preset name; they are cleared
+            // first, so a control loaded twice still shows the name once.
             PART_NSUserPrestDataGrid.AutoGenerateColumns = false;
+            PART_NSUserPrestDataGrid.Columns.Clear();
             DataGridTextColumn prestListBoxDataGridTextColumn = new DataGridTextColumn();
             prestListBoxDataGridTextColumn.Binding = new Binding("Name");
             PART_NSUserPrestDataGrid.Columns.Add(prestListBoxDataGridTextColumn);
@@ -465,8 +466,8 @@ namespace ZaldeNix
             saveFileDlg.DefaultExt = ".nsx";
             try
             {
-                // The resource lookup throws when the key is missing, so this falls back to a bare
-                // pattern that is used as the filter.
+                // The host's resources hold the label; the lookup throws when the key is missing,
+                // so this falls back to a bare pattern that is used as the filter.
                 String strFilter = (string)FindResource("PresetDocumentType");
                 saveFileDlg.Filter = strFilter + "|*.nsx";
             }
