@@ -25,11 +25,6 @@ namespace NahimicSettingsIPCLib
             SettingsService.Write(eSetting, value);
         }
 
-        public void GetFloatSetting(ENahimicSetting eSetting, out float value)
-        {
-            value = (float)SettingsService.Read(eSetting);
-        }
-
         public void SetFloatSetting(ENahimicSetting eSetting, float value)
         {
             SettingsService.Write(eSetting, value);
