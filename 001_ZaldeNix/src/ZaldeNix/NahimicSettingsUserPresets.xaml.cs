@@ -25,7 +25,8 @@ namespace ZaldeNix
         /// <summary>
         /// Allow toolbox to show this property
         /// </summary>
-        public static readonly DependencyProperty NSPresetSupportSettingsProperty = DependencyProperty.Register("NSPresetSupportSettings", typeof(NSPresetSupportList), typeof(NahimicSettingsUserPresets));
+        public static readonly DependencyProperty NSPresetSupportSettingsProperty = DependencyProperty.Register("NSPresetSupportSettings", typeof(NSPresetSupportList), typeof(NahimicSettingsUserPresets),
+            new PropertyMetadata(null, (d, e) => NahimicSettingsUserPresetManager.Instance.NSPresetSupportSettings = (NSPresetSupportList)e.NewValue));
         /// <summary>
         /// Reads SelectedItem unchecked, so it must only be called while a preset is selected; with
         /// no selection the cast yields null and IsDefault throws. A default preset keeps its
@@ -40,43 +41,41 @@ namespace ZaldeNix
             }
         }
         /// <summary>
-        /// The setter forwards the value to the shared preset manager, but a XAML binding or style
-        /// writes the dependency property directly and skips this setter, so the manager only sees
-        /// values assigned through the CLR property.
+        /// The property's change callback forwards the value to the shared preset manager, so a
+        /// XAML binding or style that writes the dependency property reaches it too.
         /// </summary>
         public NSPresetSupportList NSPresetSupportSettings
         {
             set
             {
                 SetValue(NSPresetSupportSettingsProperty, value);
-                NahimicSettingsUserPresetManager.Instance.NSPresetSupportSettings = value;
             }
             get { return (NSPresetSupportList)GetValue(NSPresetSupportSettingsProperty); }
         }
         /// <summary>
         /// Allow toolbox to show this property
         /// </summary>
-        public static readonly DependencyProperty NSPresetDirectoryProperty = DependencyProperty.Register("NSPresetDirectory", typeof(string), typeof(NahimicSettingsUserPresets));
+        public static readonly DependencyProperty NSPresetDirectoryProperty = DependencyProperty.Register("NSPresetDirectory", typeof(string), typeof(NahimicSettingsUserPresets),
+            new PropertyMetadata(null, (d, e) => NahimicSettingsUserPresetManager.Instance.NSPresetDirectory = (string)e.NewValue));
         /// <summary>
-        /// Same rule as NSPresetSupportSettings: only assignments through this setter reach the
-        /// manager; ImportNSPresetFromNSX also reads it to build its target path.
+        /// Same rule as NSPresetSupportSettings: every value set reaches the manager;
+        /// ImportNSPresetFromNSX also reads it to build its target path.
         /// </summary>
         public string NSPresetDirectory
         {
             set
             {
                 SetValue(NSPresetDirectoryProperty, value);
-                NahimicSettingsUserPresetManager.Instance.NSPresetDirectory = value;
             }
             get { return (string)GetValue(NSPresetDirectoryProperty); }
         }
-        public static readonly DependencyProperty NSDefaultPresetDirectoryProperty = DependencyProperty.Register("NSDefaultPresetDirectory", typeof(string), typeof(NahimicSettingsUserPresets));
+        public static readonly DependencyProperty NSDefaultPresetDirectoryProperty = DependencyProperty.Register("NSDefaultPresetDirectory", typeof(string), typeof(NahimicSettingsUserPresets),
+            new PropertyMetadata(null, (d, e) => NahimicSettingsUserPresetManager.Instance.NSDefaultPresetDirectory = (string)e.NewValue));
         public string NSDefaultPresetDirectory
         {
             set
             {
                 SetValue(NSDefaultPresetDirectoryProperty, value);
-                NahimicSettingsUserPresetManager.Instance.NSDefaultPresetDirectory = value;
             }
             get { return (string)GetValue(NSDefaultPresetDirectoryProperty); }
         }
@@ -136,6 +135,11 @@ namespace ZaldeNix
         private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
             this.UnsubscribeFromNSetting();
+            // Removes the handlers that Loaded adds, so a control loaded again runs each once.
+            PART_NSUserPrestDataGrid.PreviewKeyDown -= new KeyEventHandler(OnKeyDown);
+            PART_NSUserPrestDataGrid.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(this.NSUserPrestListBox_SelectionChanged);
+            PART_NSUserPrestDataGrid.CellEditEnding -= new EventHandler<DataGridCellEditEndingEventArgs>(this.PART_NSUserPrestDataGrid_CellEditEnding);
+            PART_NSUserPrestDataGrid.BeginningEdit -= new EventHandler<DataGridBeginningEditEventArgs>(this.PART_NSUserPrestDataGrid_BeginningEdit);
         }
 
         private void PART_NSUserPrestDataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
@@ -192,8 +196,8 @@ namespace ZaldeNix
                 dataGrid.CurrentCell = cellInfo;
                 dataGrid.BeginEdit();
                 dataGrid.CommitEdit(DataGridEditingUnit.Row, true);
-                // Assigns the DataGridCellInfo, not the preset, as the selected item.
-                dataGrid.SelectedItem = cellInfo;
+                // The cell's row item is the preset, which stays selected.
+                dataGrid.SelectedItem = cellInfo.Item;
                 e.Handled= true;
             }
         }
@@ -467,13 +471,13 @@ namespace ZaldeNix
             try
             {
                 // The host's resources hold the label; the lookup throws when the key is missing,
-                // so this falls back to a bare pattern that is used as the filter.
+                // so this falls back to the pattern as its own label.
                 String strFilter = (string)FindResource("PresetDocumentType");
                 saveFileDlg.Filter = strFilter + "|*.nsx";
             }
             catch (ResourceReferenceKeyNotFoundException)
             {
-                saveFileDlg.Filter = "*.nsx";
+                saveFileDlg.Filter = "*.nsx|*.nsx";
             }            
 
             saveFileDlg.OverwritePrompt = true;
@@ -496,7 +500,7 @@ namespace ZaldeNix
             }
             catch (ResourceReferenceKeyNotFoundException)
             {
-                openFileDlg.Filter = "*.nsx";
+                openFileDlg.Filter = "*.nsx|*.nsx";
             }
 
             openFileDlg.Multiselect = true;

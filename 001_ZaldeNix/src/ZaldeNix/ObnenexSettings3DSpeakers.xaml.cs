@@ -55,8 +55,8 @@ namespace ZaldeNix
 			SubscribeToNSetting();
 
 			// Writing to disk is turned off while every visible speaker writes its angle back
-			// through UpdateSpeakerAngle. It is turned back on after the try block, even when a
-			// COMException is swallowed.
+			// through UpdateSpeakerAngle. It is turned back on in the finally block, whatever the
+			// try block throws.
 			s_ObnenexSettings.SerializeOnWrite(false);
 
 			IsBlind = true;
@@ -256,10 +256,12 @@ namespace ZaldeNix
 				}
 			}
 			catch (System.Runtime.InteropServices.COMException) { }
+			finally
+			{
+				s_ObnenexSettings.SerializeOnWrite(true);
 
-			s_ObnenexSettings.SerializeOnWrite(true);
-
-			IsBlind = false;
+				IsBlind = false;
+			}
 		}
 
 		private void UpdateSpeakersMMdevice()
@@ -310,15 +312,13 @@ namespace ZaldeNix
 				ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
 				NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
+				// IsDragging is set here, before the worker starts, and cleared on the UI thread by
+				// MouseUp or Click, so a release always wins over the press.
+				speakerButton.IsDragging = true;
 				Thread t1 = new Thread(delegate()
 					{
 						if(this != null)
 						{
-							// IsDragging is set here from the worker thread and cleared on the UI
-							// thread by MouseUp or Click. Whichever runs last decides whether the
-							// drag starts.
-							speakerButton.IsDragging = true;
-
 							// A press shorter than 120 ms clears IsDragging before this wakes up,
 							// so a quick click never enters drag mode or starts the looping sound.
 							Thread.Sleep(120);
@@ -348,7 +348,7 @@ namespace ZaldeNix
 
 			speakerButton.IsDragging = false;
 			speakerButton.IsMovable = false;
-			Mouse.OverrideCursor = Cursors.Arrow;
+			Mouse.OverrideCursor = null;
 			speaker.StopLoopAudio();
 		}
 
@@ -369,7 +369,7 @@ namespace ZaldeNix
 			NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 			speakerButton.IsDragging = false;
 			speakerButton.IsMovable = false;
-			Mouse.OverrideCursor = Cursors.Arrow;
+			Mouse.OverrideCursor = null;
 			speaker.Play();
 		}
 
@@ -399,9 +399,9 @@ namespace ZaldeNix
 			Canvas.SetTop(speakerButton, newSpeakerPos.Y - speakerButton.ActualHeight / 2);
 			Canvas.SetRight(speakerButton, 0);
 			Canvas.SetBottom(speakerButton, 0);
-			// NSAngle is in radians, so this label shows the truncated radian value, for example
-			// 0.52 rad shows as 0.
-			speakerButton.Content = (int)speaker.NSAngle;
+			// NSAngle is in radians; the label shows it in whole degrees, for example 0.52 rad
+			// shows as 29.
+			speakerButton.Content = (int)(speaker.NSAngle * (180d / Math.PI));
 		}
 
 		void PlaySpeakerDemoSound(EObnenexSetting eAudioChannelSetting)
@@ -558,6 +558,7 @@ namespace ZaldeNix
 				{
 					// The center speaker sits on the axis and has no partner.
 					case "PART_NSSpeakerFC71":
+					case "PART_NSSpeakerFC51":
 						break;
 					case "PART_NSSpeakerFL71":
 						PART_NSSpeakerFR71.Speaker.NSAngle = -mouseAngle;
@@ -583,8 +584,47 @@ namespace ZaldeNix
 						PART_NSSpeakerSL71.Speaker.NSAngle = -mouseAngle;
 						UpdateSpeakerAngle(PART_NSSpeakerSL71.Speaker);
 						break;
-					// Only 7.1 button names are listed here, so any other dragged button ends up
-					// in this branch when Symmetry is on.
+					case "PART_NSSpeakerFL51":
+						PART_NSSpeakerFR51.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerFR51.Speaker);
+						break;
+					case "PART_NSSpeakerFR51":
+						PART_NSSpeakerFL51.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerFL51.Speaker);
+						break;
+					case "PART_NSSpeakerRL51":
+						PART_NSSpeakerRR51.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerRR51.Speaker);
+						break;
+					case "PART_NSSpeakerRR51":
+						PART_NSSpeakerRL51.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerRL51.Speaker);
+						break;
+					case "PART_NSSpeakerFL40":
+						PART_NSSpeakerFR40.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerFR40.Speaker);
+						break;
+					case "PART_NSSpeakerFR40":
+						PART_NSSpeakerFL40.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerFL40.Speaker);
+						break;
+					case "PART_NSSpeakerRL40":
+						PART_NSSpeakerRR40.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerRR40.Speaker);
+						break;
+					case "PART_NSSpeakerRR40":
+						PART_NSSpeakerRL40.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerRL40.Speaker);
+						break;
+					case "PART_NSSpeakerFL20":
+						PART_NSSpeakerFR20.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerFR20.Speaker);
+						break;
+					case "PART_NSSpeakerFR20":
+						PART_NSSpeakerFL20.Speaker.NSAngle = -mouseAngle;
+						UpdateSpeakerAngle(PART_NSSpeakerFL20.Speaker);
+						break;
+					// Every speaker button of the four layouts is listed above.
 					default:
 						throw new Exception("Unknowed Speaker");
 				}

@@ -186,10 +186,12 @@ namespace ZaldeNix
             IsMuted = false;
 
             // Subscribing happens in the constructor, before any setting is known. IsObserving
-            // filters out changes until the internal lists have been built.
+            // filters out changes until the internal lists have been built. Unloaded unsubscribes,
+            // so a control taken out of the UI is released; Loaded subscribes again.
             SubscribeToNotification();
 
             this.Loaded += ObnenexSettingsUCOneSettingBase_Loaded;
+            this.Unloaded += ObnenexSettingsUCOneSettingBase_Unloaded;
         }
 
         ~ObnenexSettingsUserControlBase()
@@ -204,8 +206,17 @@ namespace ZaldeNix
         /// </summary>
         private void ObnenexSettingsUCOneSettingBase_Loaded(object sender, RoutedEventArgs e)
         {
+            if (!_subscribeToNSettingDone)
+            {
+                SubscribeToNotification();
+            }
             UpdateInternalSettings();
             _loaded = true;
+        }
+
+        private void ObnenexSettingsUCOneSettingBase_Unloaded(object sender, RoutedEventArgs e)
+        {
+            UnsubscribeFromNotification();
         }
 
         public ENahimicSetting NSetting
@@ -305,7 +316,7 @@ namespace ZaldeNix
             _NSProfileGUID = profileId;
             _NSProfile = null;
             // If the profile cannot be opened, the id and store are cleared. GetStore then falls
-            // back to the default profile.
+            // back to the default profile and takes its id.
             NahimicSettingsControl.s_NahimicSettings.OpenProfile(profileId, out _NSProfile);
             if (_NSProfile == null)
             {
@@ -374,8 +385,8 @@ namespace ZaldeNix
 
         /// <summary>
         /// Opens the store that matches the setting source and caches it in the matching field. An
-        /// application or profile that is not set falls back to the default one. An undefined
-        /// source throws.
+        /// application or profile that is not set falls back to the default one, whose id
+        /// IsObserving then matches. An undefined source throws.
         /// </summary>
         INSStore GetStore()
         {
@@ -397,6 +408,7 @@ namespace ZaldeNix
                         INSApplication defaultApp; 
                         NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out defaultApp);
                         defaultApp.OpenStore(out _NSApplicationStore);
+                        defaultApp.GetId(out _NSApplicationGUID);
                     }
                     store = _NSApplicationStore;
                     break;
@@ -410,6 +422,7 @@ namespace ZaldeNix
                         INSProfile defaultProfile;
                         NahimicSettingsControl.s_NahimicSettings.OpenDefaultProfile(out defaultProfile);
                         defaultProfile.OpenStore(out _NSProfileStore);
+                        defaultProfile.GetId(out _NSProfileGUID);
                     }
                     store = _NSProfileStore;
                     break;

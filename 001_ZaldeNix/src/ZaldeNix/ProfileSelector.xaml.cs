@@ -153,13 +153,18 @@ namespace ZaldeNix
 
         /// <summary>
         /// The nsApplication argument is not used; the bound Application is re-read on the UI
-        /// thread.
+        /// thread, and nothing is done while it is not set.
         /// </summary>
         public void ApplicationChanged(INSApplication nsApplication)
         {
             Console.WriteLine("ProfileSelector ApplicationChanged");
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
+                if (Application == null)
+                {
+                    return;
+                }
+
                 INSProfile profile;
                 Application.GetProfile(out profile);
                 NSProfile currentProfile = new NSProfile(profile);
@@ -180,13 +185,17 @@ namespace ZaldeNix
         }
 
         /// <summary>
-        /// Added and removed profiles rebuild the whole list on the UI thread.
+        /// Added and removed profiles rebuild the whole list on the UI thread, as Loaded does
+        /// only once an Application is set.
         /// </summary>
         public void ProfileAdded(INSProfile nsProfile)
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
-                UpdateProfileList();
+                if (Application != null)
+                {
+                    UpdateProfileList();
+                }
             }));
         }
 
@@ -194,7 +203,10 @@ namespace ZaldeNix
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
-                UpdateProfileList();
+                if (Application != null)
+                {
+                    UpdateProfileList();
+                }
             }));
         }
 

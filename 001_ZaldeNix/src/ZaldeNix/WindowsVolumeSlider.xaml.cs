@@ -100,9 +100,11 @@ namespace ZaldeNix
             }
             m_MMDevice = null;
 
-            // Unregisters the same instance that Loaded registered.
+            // Unregisters the same instance that Loaded registered, then releases the enumerator
+            // that Loaded created.
             m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceNotification);
             m_deviceNotification = null;
+            m_deviceEnum.Dispose();
         }
 
         /// <summary>
@@ -192,6 +194,11 @@ namespace ZaldeNix
                         }
 
                     } while (numAttempsLeft > 0 && this.IsEnabled == false);
+                }
+                else
+                {
+                    // No device any more: the control is disabled until one comes back.
+                    this.IsEnabled = false;
                 }
             }));
         }
