@@ -34,7 +34,8 @@ namespace TelneBex
             {
                 try
                 {
-                    XmlTextReader reader = new XmlTextReader(settingsFilePath);
+                    // Disposed when the try block is left, also when Read throws on a malformed file.
+                    using XmlTextReader reader = new XmlTextReader(settingsFilePath);
                     // A null resolver keeps external references from being fetched while parsing.
                     reader.XmlResolver = null;
 

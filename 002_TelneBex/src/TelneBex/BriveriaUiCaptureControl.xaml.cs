@@ -51,17 +51,23 @@ namespace TelneBex
             // Every settings access is bracketed by UseNahimicSettings and ReleaseNahimicSettings.
             // The Reset button writes these same first-run values but leaves the preference flag
             // alone. The writes between BeginBatchWrite and EndBatchWrite are grouped as one
-            // batch.
+            // batch, which is ended and released even when a write throws.
             NahimicSettingsBaseControl.UseNahimicSettings();
             NahimicSettingsBaseControl.s_NahimicSettings.BeginBatchWrite();
-            NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(ENahimicSetting.NAHIMIC_PRESET_ENABLE_VOIP, true);
-            NahimicSettingsBaseControl.s_NahimicSettings.SetFloatSetting(ENahimicSetting.NAHIMIC_PRESET_VOIP_COMPRESSOR_LEVEL, -40.0f);
-            NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(ENahimicSetting.NAHIMIC_VOIP_InputNoiseGateOnOff, true);
-            NahimicSettingsBaseControl.s_NahimicSettings.SetFloatSetting(ENahimicSetting.NAHIMIC_VOIP_InputNoiseGateThreshold, 0.7f);
-            NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(ENahimicSetting.NAHIMIC_VOIP_ENABLE_ANR, true);
-            NahimicSettingsBaseControl.s_NahimicSettings.SetFloatSetting(ENahimicSetting.NAHIMIC_VOIP_ANR_STRENGTH, 0.5f);
-            NahimicSettingsBaseControl.s_NahimicSettings.EndBatchWrite();
-            NahimicSettingsBaseControl.ReleaseNahimicSettings();
+            try
+            {
+                NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(ENahimicSetting.NAHIMIC_PRESET_ENABLE_VOIP, true);
+                NahimicSettingsBaseControl.s_NahimicSettings.SetFloatSetting(ENahimicSetting.NAHIMIC_PRESET_VOIP_COMPRESSOR_LEVEL, -40.0f);
+                NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(ENahimicSetting.NAHIMIC_VOIP_InputNoiseGateOnOff, true);
+                NahimicSettingsBaseControl.s_NahimicSettings.SetFloatSetting(ENahimicSetting.NAHIMIC_VOIP_InputNoiseGateThreshold, 0.7f);
+                NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(ENahimicSetting.NAHIMIC_VOIP_ENABLE_ANR, true);
+                NahimicSettingsBaseControl.s_NahimicSettings.SetFloatSetting(ENahimicSetting.NAHIMIC_VOIP_ANR_STRENGTH, 0.5f);
+            }
+            finally
+            {
+                NahimicSettingsBaseControl.s_NahimicSettings.EndBatchWrite();
+                NahimicSettingsBaseControl.ReleaseNahimicSettings();
+            }
         }
     }
 }

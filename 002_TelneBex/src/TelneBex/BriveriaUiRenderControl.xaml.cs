@@ -23,11 +23,18 @@ namespace TelneBex
             // Set BRIVERIA custom render default profile.
 
             if (AppSettings.NeedToApplyRenderDefaultProfile) {
-                // Runs before InitializeComponent and has no try block, so an exception here stops
-                // construction and leaves the flag set for the next attempt.
+                // Runs before InitializeComponent and catches nothing, so an exception here stops
+                // construction and leaves the flag set for the next attempt; the settings are
+                // released either way.
                 NahimicSettingsBaseControl.UseNahimicSettings();
-                NahimicSettingsBaseControl.s_NahimicSettings.LoadProfile(2);
-                NahimicSettingsBaseControl.ReleaseNahimicSettings();
+                try
+                {
+                    NahimicSettingsBaseControl.s_NahimicSettings.LoadProfile(2);
+                }
+                finally
+                {
+                    NahimicSettingsBaseControl.ReleaseNahimicSettings();
+                }
 
                 // Cleared right after the profile load, so later constructions keep the user's
                 // current settings.

@@ -239,23 +239,28 @@ namespace TelneBex
             // Every change to a listed setting immediately saves the whole selected profile.
             if (BriveriaUserProfile.SupportSetting(eSetting) == true)
             {
-                // A null profile here, with no selection, throws on ProfileId.
+                // With no selection there is no profile to save into.
                 BriveriaUserProfile profile = GetCurrentProfile();
                 UseNahimicSettings();
-                s_NahimicSettings.SaveProfile(profile.ProfileId);
-
-                // Only the eApplySR2Processing switch is forwarded, read back from the settings
-                // after the save.
-                if (_reverbStateCallback != null && eSetting == ENahimicSetting.eApplySR2Processing)
+                try
                 {
-                    bool bValue = false;
-                    s_NahimicSettings.GetBoolSetting(eSetting, out bValue);
-                    _reverbStateCallback(bValue);
-                }
+                    if (profile != null)
+                        s_NahimicSettings.SaveProfile(profile.ProfileId);
 
-                // Release runs only on the normal path; an exception from SaveProfile or the
-                // callback skips it.
-                ReleaseNahimicSettings();
+                    // Only the eApplySR2Processing switch is forwarded, read back from the settings
+                    // after the save.
+                    if (_reverbStateCallback != null && eSetting == ENahimicSetting.eApplySR2Processing)
+                    {
+                        bool bValue = false;
+                        s_NahimicSettings.GetBoolSetting(eSetting, out bValue);
+                        _reverbStateCallback(bValue);
+                    }
+                }
+                finally
+                {
+                    // Also runs when SaveProfile or the callback throws.
+                    ReleaseNahimicSettings();
+                }
             }
         }
 
@@ -266,9 +271,10 @@ namespace TelneBex
         /// <param name="e"></param>
         private void ResetButton_Click(object sender, RoutedEventArgs e)
         {
-            // Needs a selected profile; with none, ProfileId throws before UseNahimicSettings is
-            // called.
+            // Needs a selected profile; with none, nothing is reset.
             BriveriaUserProfile profile = GetCurrentProfile();
+            if (profile == null)
+                return;
             UseNahimicSettings();
             s_NahimicSettings.ResetProfile(profile.ProfileId);
             ReleaseNahimicSettings();
@@ -300,6 +306,9 @@ namespace TelneBex
             {
                 string sFilename = openFile.FileName;
                 BriveriaUserProfile profile = GetCurrentProfile();
+                // With no selected profile to save into, nothing is loaded.
+                if (profile == null)
+                    return;
                 UseNahimicSettings();
                 // Only SUPPORTED_SETTINGS are read from the file; the result is then saved into
                 // the selected profile, overwriting it.
@@ -319,7 +328,7 @@ namespace TelneBex
             SaveFileDialog saveFile = new SaveFileDialog();
 
             BriveriaUserProfile profile = GetCurrentProfile();
-            // Export is skipped when no profile is selected, unlike Import and Reset.
+            // Export, like Import and Reset, is skipped when no profile is selected.
             if (profile == null)
                 return;
             // Uses the display name, such as "Movie", as the suggested file name; DefaultExt adds
@@ -344,11 +353,17 @@ namespace TelneBex
                 try
                 {
                     UseNahimicSettings();
-                    // Any exception is swallowed, and ReleaseNahimicSettings is then skipped.
+                    // A failure is shown to the user, and the settings are released either way.
                     s_NahimicSettings.SaveParameters(saveFile.FileName, BriveriaUserProfile.SUPPORTED_SETTINGS);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                finally
+                {
                     ReleaseNahimicSettings();
                 }
-                catch (Exception) { }
             }
         }
     }
