@@ -2,6 +2,7 @@ using NahimicSettingsIPCLib;
 using ZaldeNix;
 using System;
 using System.Windows;
+using SR2Infos;
 using System.Windows.Controls;
 
 namespace TelneBex
@@ -35,7 +36,7 @@ namespace TelneBex
                 }
             }
 
-            VersionTextBlock.Text = "V2.1.6";
+            VersionTextBlock.Text = "V" + SR2AssemblyInfos.g_sAssemblyVersion;
         }
 
         // UI Event Handler

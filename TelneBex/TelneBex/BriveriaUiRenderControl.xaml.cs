@@ -2,6 +2,7 @@ using ZaldeNix;
 using System;
 using System.IO;
 using System.Windows;
+using SR2Infos;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
@@ -89,7 +90,7 @@ namespace TelneBex
             NahimicSettingsUserPresetManager.Instance.NSDefaultPresetDirectory = presetDirectory;
             NahimicSettingsUserPresetManager.Instance.NSPresetDirectory = Common.tempFolderPath;
 
-            VersionTextBlock.Text = "V2.1.6";
+            VersionTextBlock.Text = "V" + SR2AssemblyInfos.g_sAssemblyVersion;
         }
 
         // IPC Accessors

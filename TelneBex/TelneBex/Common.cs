@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Windows;
+using SR2Infos;
 
 namespace TelneBex
 {
@@ -80,7 +81,7 @@ namespace TelneBex
         }
 
         // Logs directory : %localappdata%\SR22.1.6
-        public static string tempFolderPath = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\SR2" + "2.1.6").FullName;
+        public static string tempFolderPath = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\SR2" + SR2AssemblyInfos.g_sAssemblyVersion).FullName;
 
         // Hardware Ids
         // Add Hardware IDs here and associate a theme for the hardware.
