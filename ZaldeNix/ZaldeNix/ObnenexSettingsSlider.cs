@@ -29,7 +29,7 @@ namespace ZaldeNix
         public static readonly DependencyProperty MinProperty =
             DependencyProperty.Register("Minimum",
             typeof(double),
-            typeof(ObnenexSettingsSlider), new UIPropertyMetadata(((double)(0))));
+            typeof(ObnenexSettingsSlider), new UIPropertyMetadata(0.0));
 
         /// <summary>
         /// Get/Set Minimum
@@ -46,7 +46,7 @@ namespace ZaldeNix
         public static readonly DependencyProperty MaxProperty =
             DependencyProperty.Register("Maximum",
             typeof(double),
-            typeof(ObnenexSettingsSlider), new UIPropertyMetadata(((double)(0))));
+            typeof(ObnenexSettingsSlider), new UIPropertyMetadata(0.0));
 
         /// <summary>
         /// Get/Set Maximum
@@ -107,7 +107,7 @@ namespace ZaldeNix
         public static readonly DependencyProperty ValueStepProperty =
             DependencyProperty.Register("ValueStep",
             typeof(double),
-            typeof(ObnenexSettingsSlider), new UIPropertyMetadata(((double)(0))));
+            typeof(ObnenexSettingsSlider), new UIPropertyMetadata(0.0));
 
         /// <summary>
         /// Get/Set Value's Step

@@ -77,15 +77,14 @@ namespace ZaldeNix
             // shows it directly, so the bar range must match the setting traits set in Loaded.
             float value = 0.0f;
 
-            NahimicSettingsControlLib.INSControl nSCtrl = (NahimicSettingsControlLib.INSControl) NahimicSettingsControl.s_NahimicSettings;
-            nSCtrl.GetVUMeterEnergy(this.NSetting, _ENSDevice, out value);
+            NahimicSettingsControl.s_NahimicSettings.GetVUMeterEnergy(this.NSetting, _ENSDevice, out value);
             
-            SettingsValue = (double) value;
-            PART_NSVumeter.Value = (double)value;
+            SettingsValue = value;
+            PART_NSVumeter.Value = value;
             
         }
 
-        private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Make the UI Value range regarding the setting traits
             float defaultFloat, min, max;
@@ -94,8 +93,8 @@ namespace ZaldeNix
             this.SettingsMinimum = min;
             this.SettingsMaximum = max;
 
-            PART_NSVumeter.Minimum = (double)min;
-            PART_NSVumeter.Maximum = (double)max;
+            PART_NSVumeter.Minimum = min;
+            PART_NSVumeter.Maximum = max;
 
             PART_NSVumeter.Orientation = this.Orientation;
 
@@ -116,7 +115,7 @@ namespace ZaldeNix
                     NahimicSettingsControlLib.INSStore store;
                     NahimicSettingsControlLib.INSSetting vumetStatus;
 
-                    ((NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+                    NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
                     store.OpenSetting(ENahimicSetting.NS_Vumeter_Status, out vumetStatus);
 
                     vumetStatus.SetBoolSetting(true);
@@ -126,7 +125,7 @@ namespace ZaldeNix
             }
         }
 
-        private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             lock (vumeterTimer)
             {
@@ -140,7 +139,7 @@ namespace ZaldeNix
                     NahimicSettingsControlLib.INSStore store;
                     NahimicSettingsControlLib.INSSetting vumetStatus;
 
-                    ((NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+                    NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
                     store.OpenSetting(ENahimicSetting.NS_Vumeter_Status, out vumetStatus);
 
                     vumetStatus.SetBoolSetting(false);
@@ -155,7 +154,7 @@ namespace ZaldeNix
         protected override void Shutdown()
         {
             NahimicSettingsControlLib.INSStore store;
-            ((NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+            NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
             NahimicSettingsControlLib.INSSetting vumetStatus;
 
             store.OpenSetting(ENahimicSetting.NS_Vumeter_Status, out vumetStatus);
