@@ -88,8 +88,7 @@ namespace ZaldeNix
         {
             base.OnApplyTemplate();
 
-            DependencyObject templateChild = GetTemplateChild("PART_NSListBox");
-            ListBox listBox = templateChild as ListBox;
+            ListBox listBox = GetTemplateChild("PART_NSListBox") as ListBox;
             if (listBox != null)
             {
                 PART_NSListBox = listBox;

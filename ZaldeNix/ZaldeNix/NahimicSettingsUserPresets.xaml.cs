@@ -34,8 +34,8 @@ namespace ZaldeNix
         /// </summary>
         public void EnableSaveButton(bool state = true)
         {
-            NSPreset s = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
-            if(!s.IsDefault)
+            NSPreset selectedPreset = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
+            if(!selectedPreset.IsDefault)
             {
                 PART_NSSavePreset.IsEnabled = state;
             }
@@ -106,9 +106,9 @@ namespace ZaldeNix
             // first, so a control loaded twice still shows the name once.
             PART_NSUserPrestDataGrid.AutoGenerateColumns = false;
             PART_NSUserPrestDataGrid.Columns.Clear();
-            DataGridTextColumn prestListBoxDataGridTextColumn = new DataGridTextColumn();
-            prestListBoxDataGridTextColumn.Binding = new Binding("Name");
-            PART_NSUserPrestDataGrid.Columns.Add(prestListBoxDataGridTextColumn);
+            DataGridTextColumn nameColumn = new DataGridTextColumn();
+            nameColumn.Binding = new Binding("Name");
+            PART_NSUserPrestDataGrid.Columns.Add(nameColumn);
                 
             // The grid shows the manager's own collection, so presets added, removed or renamed
             // through the manager appear without rebinding.
@@ -212,9 +212,9 @@ namespace ZaldeNix
         {
             // Same precondition as EnableSaveButton: a row must be selected. Default presets are
             // never saved.
-            NSPreset s = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
-            if (!s.IsDefault)
-                SavePreset(s);
+            NSPreset selectedPreset = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
+            if (!selectedPreset.IsDefault)
+                SavePreset(selectedPreset);
         }
 
         public void ReloadCurrentPreset()
@@ -318,9 +318,9 @@ namespace ZaldeNix
             NahimicSettingsUserPresetManager.Instance.SavePreset(preset);
             if (PresetSaved != null)
             {
-                NahimicSettingsUserPresetManager.PresetEventArgs NSpreset = new NahimicSettingsUserPresetManager.PresetEventArgs();
-                NSpreset.Preset = preset;
-                PresetSaved(this, NSpreset);
+                NahimicSettingsUserPresetManager.PresetEventArgs presetArgs = new NahimicSettingsUserPresetManager.PresetEventArgs();
+                presetArgs.Preset = preset;
+                PresetSaved(this, presetArgs);
             }
         }
 
@@ -329,9 +329,9 @@ namespace ZaldeNix
             NahimicSettingsUserPresetManager.Instance.SelectPreset(preset, false);
             if (PresetLoaded != null)
             {
-                NahimicSettingsUserPresetManager.PresetEventArgs NSpreset = new NahimicSettingsUserPresetManager.PresetEventArgs();
-                NSpreset.Preset = preset;
-                PresetLoaded(this, NSpreset);
+                NahimicSettingsUserPresetManager.PresetEventArgs presetArgs = new NahimicSettingsUserPresetManager.PresetEventArgs();
+                presetArgs.Preset = preset;
+                PresetLoaded(this, presetArgs);
             }
         }
 
@@ -401,43 +401,37 @@ namespace ZaldeNix
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            DependencyObject templateChild = GetTemplateChild("PART_NSAddPreset");
-            Button button = templateChild as Button;
-            if (button != null)
+            Button addButton = GetTemplateChild("PART_NSAddPreset") as Button;
+            if (addButton != null)
             {
-                PART_NSAddPreset = button;
-                button.Click += new RoutedEventHandler(NSAddPreset_Click);
+                PART_NSAddPreset = addButton;
+                addButton.Click += new RoutedEventHandler(NSAddPreset_Click);
             }
-            DependencyObject obj3 = GetTemplateChild("PART_NSDelPreset");
-            Button button2 = obj3 as Button;
-            if (button2 != null)
+            Button deleteButton = GetTemplateChild("PART_NSDelPreset") as Button;
+            if (deleteButton != null)
             {
-                PART_NSDelPreset = button2;
-                button2.Click += new RoutedEventHandler(NSDelPreset_Click);
+                PART_NSDelPreset = deleteButton;
+                deleteButton.Click += new RoutedEventHandler(NSDelPreset_Click);
             }
-            DependencyObject obj4 = GetTemplateChild("PART_NSSavePreset");
-            Button button3 = obj4 as Button;
-            if (button3 != null)
+            Button saveButton = GetTemplateChild("PART_NSSavePreset") as Button;
+            if (saveButton != null)
             {
-                PART_NSSavePreset = button3;
-                button3.Click += new RoutedEventHandler(NSSavePreset_Click);
+                PART_NSSavePreset = saveButton;
+                saveButton.Click += new RoutedEventHandler(NSSavePreset_Click);
             }
-            DependencyObject obj5 = GetTemplateChild("PART_NSExportPreset");
-            Button button4 = obj5 as Button;
-            if (button4 != null)
+            Button exportButton = GetTemplateChild("PART_NSExportPreset") as Button;
+            if (exportButton != null)
             {
-                PART_NSExportPreset = button4;
-                button4.Click += new RoutedEventHandler(NSExportPreset_Click);
+                PART_NSExportPreset = exportButton;
+                exportButton.Click += new RoutedEventHandler(NSExportPreset_Click);
             }
-            DependencyObject obj6 = GetTemplateChild("PART_NSImportPreset");
-            Button button5 = obj6 as Button;
-            if (button5 != null)
+            Button importButton = GetTemplateChild("PART_NSImportPreset") as Button;
+            if (importButton != null)
             {
-                PART_NSImportPreset = button5;
-                button5.Click += new RoutedEventHandler(NSImportPreset_Click);
+                PART_NSImportPreset = importButton;
+                importButton.Click += new RoutedEventHandler(NSImportPreset_Click);
             }
-            DependencyObject obj7 = GetTemplateChild("PART_NSUserPrestDataGrid");
-            DataGrid grid = obj7 as DataGrid;
+            DataGrid grid = GetTemplateChild("PART_NSUserPrestDataGrid") as DataGrid;
             if (grid != null)
             {
                 PART_NSUserPrestDataGrid = grid;
@@ -449,10 +443,10 @@ namespace ZaldeNix
 
         private void PART_NSUserPrestDataGrid_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
-            NSPreset s = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
+            NSPreset selectedPreset = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
             // Default presets cannot be renamed. This needs a selected row, which an edit normally
             // implies.
-            if (s.IsDefault == true)
+            if (selectedPreset.IsDefault == true)
             {
                 e.Cancel = true;
             }

@@ -69,19 +69,19 @@ namespace ZaldeNix
                 return true;
             }
  
-            var noneSetting = EObnenexSettingSource.undefined;
+            var previousSource = EObnenexSettingSource.undefined;
             ObservableCollection<ObnenexSettingEntry> settingList = (ObservableCollection<ObnenexSettingEntry>)value;
-            var currentSetting = EObnenexSettingSource.undefined;
+            var currentSource = EObnenexSettingSource.undefined;
             foreach (var obnenexSettingEntry in settingList)
             {
-                NahimicSettingsControl.s_NahimicSettings.GetSettingSource(obnenexSettingEntry.NSetting, out currentSetting);
+                NahimicSettingsControl.s_NahimicSettings.GetSettingSource(obnenexSettingEntry.NSetting, out currentSource);
                 // The second operand is only undefined for the first entry, so this comparison
                 // starts with the second entry.
-                if ( currentSetting != noneSetting && noneSetting != EObnenexSettingSource.undefined )
+                if ( currentSource != previousSource && previousSource != EObnenexSettingSource.undefined )
                 {
                     return false;
                 }
-                noneSetting = currentSetting;
+                previousSource = currentSource;
             }
             return true;
         }
@@ -190,13 +190,13 @@ namespace ZaldeNix
             // so a control taken out of the UI is released; Loaded subscribes again.
             SubscribeToNotification();
 
-            this.Loaded += ObnenexSettingsUCOneSettingBase_Loaded;
-            this.Unloaded += ObnenexSettingsUCOneSettingBase_Unloaded;
+            this.Loaded += ObnenexSettingsUserControlBase_Loaded;
+            this.Unloaded += ObnenexSettingsUserControlBase_Unloaded;
         }
 
         ~ObnenexSettingsUserControlBase()
         {
-            this.Loaded -= ObnenexSettingsUCOneSettingBase_Loaded;
+            this.Loaded -= ObnenexSettingsUserControlBase_Loaded;
         }
 
 
@@ -204,7 +204,7 @@ namespace ZaldeNix
         /// Notify is suppressed in OnProfileChanged until this flag is set. The settings are still
         /// rebuilt here so that the first load sees the current values.
         /// </summary>
-        private void ObnenexSettingsUCOneSettingBase_Loaded(object sender, RoutedEventArgs e)
+        private void ObnenexSettingsUserControlBase_Loaded(object sender, RoutedEventArgs e)
         {
             if (!_subscribeToNSettingDone)
             {
@@ -214,7 +214,7 @@ namespace ZaldeNix
             _loaded = true;
         }
 
-        private void ObnenexSettingsUCOneSettingBase_Unloaded(object sender, RoutedEventArgs e)
+        private void ObnenexSettingsUserControlBase_Unloaded(object sender, RoutedEventArgs e)
         {
             UnsubscribeFromNotification();
         }
@@ -528,17 +528,17 @@ namespace ZaldeNix
             switch (_ENSettingSource)
             {
                 case EObnenexSettingSource.isForCurrentApplicationOnly:
-                    Guid nSGuid;
-                    nsApplication.GetId(out nSGuid);
-                    if (nSGuid != _NSApplicationGUID)
+                    Guid applicationId;
+                    nsApplication.GetId(out applicationId);
+                    if (applicationId != _NSApplicationGUID)
                     {
                         return false;
                     }
                     break;
                 case EObnenexSettingSource.isForCurrentProfile:
-                    Guid nSGuid2;
-                    nsProfile.GetId(out nSGuid2);
-                    if (nSGuid2 != _NSProfileGUID)
+                    Guid profileId;
+                    nsProfile.GetId(out profileId);
+                    if (profileId != _NSProfileGUID)
                     {
                         return false;
                     }

@@ -59,10 +59,10 @@ namespace ZaldeNix
             INSProfile profile;
             // Application must be non-null here; this handler dereferences it unconditionally.
             Application.GetProfile(out profile);
-            NSProfile h1 = new NSProfile(profile);
+            NSProfile currentProfile = new NSProfile(profile);
 
             NSProfile selectedProfile = (NSProfile)PART_NSProfileComboBox.SelectedItem;
-            if (selectedProfile != null && !selectedProfile.Equals(h1))
+            if (selectedProfile != null && !selectedProfile.Equals(currentProfile))
             {
                 Application.SetProfile(selectedProfile.INSProfile);
             }
@@ -135,12 +135,12 @@ namespace ZaldeNix
 
             PART_NSProfileComboBox.ItemsSource = _profiles;
 
-            INSProfile h1;
-            Application.GetProfile(out h1);
-            NSProfile h2 = new NSProfile(h1);
+            INSProfile profile;
+            Application.GetProfile(out profile);
+            NSProfile currentProfile = new NSProfile(profile);
             foreach (NSProfile current in _profiles)
             {
-                if (current.Equals(h2))
+                if (current.Equals(currentProfile))
                 {
                     PART_NSProfileComboBox.SelectedItem = current;
                 }

@@ -168,11 +168,11 @@ namespace ZaldeNix
 
                     // At most two tries: a failure while reading the endpoint volume disables the
                     // control and the loop tries once more.
-                    int numAttempsLeft = 2;
+                    int numAttemptsLeft = 2;
 
                     do
                     {
-                        numAttempsLeft--;
+                        numAttemptsLeft--;
                         this.IsEnabled = (m_MMDevice != null) && (m_MMDevice.State == DeviceState.Active);
                         if (this.IsEnabled)
                         {
@@ -193,7 +193,7 @@ namespace ZaldeNix
                             }
                         }
 
-                    } while (numAttempsLeft > 0 && this.IsEnabled == false);
+                    } while (numAttemptsLeft > 0 && this.IsEnabled == false);
                 }
                 else
                 {
