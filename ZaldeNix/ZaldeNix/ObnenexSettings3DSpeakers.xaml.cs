@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
-using ObnenexSettingsIPCLib;
+using NahimicSettingsIPCLib;
 using System.Threading;
 
 namespace ZaldeNix
@@ -16,7 +16,7 @@ namespace ZaldeNix
 	[TemplatePart(Name = "PART_NSSpeakerSL", Type = typeof(ObnenexSettingsSpeakerButton))]
 	[TemplatePart(Name = "PART_NSSpeakerSR", Type = typeof(ObnenexSettingsSpeakerButton))]
 	[TemplatePart(Name = "PART_NSSpeakerRR", Type = typeof(ObnenexSettingsSpeakerButton))]
-	public partial class ObnenexSettings3DSpeakers : ObnenexSettingsBaseControl
+	public partial class ObnenexSettings3DSpeakers : NahimicSettingsBaseControl
 	{
 		//
 		//	Dependency properties based on AudioChannel settings
@@ -49,7 +49,7 @@ namespace ZaldeNix
 			IsTemplateApplied = false;
 		}
 
-		private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
+		private void NahimicSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
 		{
 			//Keep track of registered events, so that they're unregistered on unload
 			SubscribeToNSetting();
@@ -57,7 +57,7 @@ namespace ZaldeNix
 			// Writing to disk is turned off while every visible speaker writes its angle back
 			// through UpdateSpeakerAngle. It is turned back on in the finally block, whatever the
 			// try block throws.
-			s_ObnenexSettings.SerializeOnWrite(false);
+			s_NahimicSettings.SerializeOnWrite(false);
 
 			IsBlind = true;
 
@@ -190,37 +190,37 @@ namespace ZaldeNix
 
 					// Create the front left speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FL;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FL;
 					NSSpeakers.Add(speaker);
 
 					// Create the front right speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FR;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FR;
 					NSSpeakers.Add(speaker);
 
 					// Create the center speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FC;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FC;
 					NSSpeakers.Add(speaker);
 
 					// Create the rear left speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RL;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RL;
 					NSSpeakers.Add(speaker);
 
 					// Create the rear right speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RR;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RR;
 					NSSpeakers.Add(speaker);
 
 					// Create the side left speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_SL;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_SL;
 					NSSpeakers.Add(speaker);
 
 					// Create the side right speaker
 					speaker = new NSSpeaker();
-					speaker.NSAudioChannelSetting = EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_SR;
+					speaker.NSAudioChannelSetting = ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_SR;
 					NSSpeakers.Add(speaker);
 				}
 
@@ -240,7 +240,7 @@ namespace ZaldeNix
 
 						// Get the angle (in degrees)
 						float angleRad = 0.0f;
-						s_ObnenexSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out angleRad);
+						s_NahimicSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out angleRad);
 						// Convert angle to radians
 						Double angle = (double)angleRad * (Math.PI / 180d);
 
@@ -258,7 +258,7 @@ namespace ZaldeNix
 			catch (System.Runtime.InteropServices.COMException) { }
 			finally
 			{
-				s_ObnenexSettings.SerializeOnWrite(true);
+				s_NahimicSettings.SerializeOnWrite(true);
 
 				IsBlind = false;
 			}
@@ -272,12 +272,12 @@ namespace ZaldeNix
 			}
 		}
 
-		private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
+		private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
 		{
 			UnsubscribeFromNSetting();
 		}
 
-		public override void Notify(EObnenexSetting eSetting)
+		public override void Notify(ENahimicSetting eSetting)
 		{
 			// IsBlind stays set while the angle is read and written back. This keeps the control's
 			// own write from being treated as an outside change.
@@ -287,7 +287,7 @@ namespace ZaldeNix
 				if (eSetting == speaker.NSAudioChannelSetting)
 				{
 					float angle = 0.0f;
-					s_ObnenexSettings.GetFloatSetting(eSetting, out angle);
+					s_NahimicSettings.GetFloatSetting(eSetting, out angle);
 
 					double tmpAngle = (double)angle * (Math.PI / 180d);
 
@@ -404,7 +404,7 @@ namespace ZaldeNix
 			speakerButton.Content = (int)(speaker.NSAngle * (180d / Math.PI));
 		}
 
-		void PlaySpeakerDemoSound(EObnenexSetting eAudioChannelSetting)
+		void PlaySpeakerDemoSound(ENahimicSetting eAudioChannelSetting)
 		{
 			foreach(NSSpeaker speaker in NSSpeakers)
 			{
@@ -424,25 +424,25 @@ namespace ZaldeNix
 				case EAudioMask.AM_70:
 					switch(speaker.NSAudioChannelSetting)
 					{
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
 							button = PART_NSSpeakerFL71;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
 							button = PART_NSSpeakerFR71;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FC:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FC:
 							button = PART_NSSpeakerFC71;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RL:
 							button = PART_NSSpeakerRL71;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RR:
 							button = PART_NSSpeakerRR71;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_SL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_SL:
 							button = PART_NSSpeakerSL71;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_SR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_SR:
 							button = PART_NSSpeakerSR71;
 							break;
 					}
@@ -450,19 +450,19 @@ namespace ZaldeNix
 				case EAudioMask.AM_50:
 					switch(speaker.NSAudioChannelSetting)
 					{
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
 							button = PART_NSSpeakerFL51;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
 							button = PART_NSSpeakerFR51;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FC:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FC:
 							button = PART_NSSpeakerFC51;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RL:
 							button = PART_NSSpeakerRL51;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RR:
 							button = PART_NSSpeakerRR51;
 							break;
 					}
@@ -470,16 +470,16 @@ namespace ZaldeNix
 				case EAudioMask.AM_40:
 					switch(speaker.NSAudioChannelSetting)
 					{
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
 							button = PART_NSSpeakerFL40;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
 							button = PART_NSSpeakerFR40;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RL:
 							button = PART_NSSpeakerRL40;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_RR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_RR:
 							button = PART_NSSpeakerRR40;
 							break;
 					}
@@ -487,10 +487,10 @@ namespace ZaldeNix
 				case EAudioMask.AM_20:
 					switch(speaker.NSAudioChannelSetting)
 					{
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FL:
 							button = PART_NSSpeakerFL20;
 							break;
-						case EObnenexSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
+						case ENahimicSetting.E_NS_SETTING_SPEAKER_ANGLE_FR:
 							button = PART_NSSpeakerFR20;
 							break;
 					}
@@ -514,7 +514,7 @@ namespace ZaldeNix
 			return null;
 		}
 
-		NSSpeaker getSpeakerFromSetting(EObnenexSetting eAudioChannelSetting)
+		NSSpeaker getSpeakerFromSetting(ENahimicSetting eAudioChannelSetting)
 		{
 			foreach (NSSpeaker speaker in NSSpeakers)
 			{
@@ -655,7 +655,7 @@ namespace ZaldeNix
 
 		# endregion "Drag & Drop handlers"
 
-		# region "ObnenexSettingsBaseControl implementation"
+		# region "NahimicSettingsBaseControl implementation"
 		//
 		//	TEMPLATE
 		//
@@ -828,7 +828,7 @@ namespace ZaldeNix
 
 						// Get the angle (in degrees)
 						float angleRad = 0.0f;
-						s_ObnenexSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out angleRad);
+						s_NahimicSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out angleRad);
 						// Convert angle to radians
 						Double angle = (double)angleRad * (Math.PI / 180d);
 
